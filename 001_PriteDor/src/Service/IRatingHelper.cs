@@ -1,0 +1,10 @@
+namespace PriteDor.Service
+{
+    /// <summary>
+    /// Opens the app's store page.
+    /// </summary>
+    public interface IRatingHelper
+    {
+        void OpenAppStore();
+    }
+}

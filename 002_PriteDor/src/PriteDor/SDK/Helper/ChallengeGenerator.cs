@@ -1,0 +1,30 @@
+using System;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace PriteDor.SDK.Helper
+{
+    static class ChallengeGenerator
+    {
+        internal static string GenOfflineChallenge(string certificate, string uid)
+        {
+            RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
+            X509Certificate2 x509Cert = new X509Certificate2(Encoding.ASCII.GetBytes(certificate));
+
+            byte[] inputRandom = new byte[8];
+
+            //inputRandom
+            rng.GetBytes(inputRandom);
+            uint uRandomValue = BitConverter.ToUInt32(inputRandom, 0);
+            String strRandom = String.Format("{0:D8}", uRandomValue);
+
+            RSACryptoServiceProvider csp = (RSACryptoServiceProvider)x509Cert.PublicKey.Key;
+            var encrypt = csp.Encrypt(Encoding.ASCII.GetBytes(strRandom), false);
+            var challengeResp = Convert.ToBase64String(encrypt);
+            var authChallenge = "OAuth-" + uid + "-" + challengeResp;
+
+            return authChallenge;
+        }
+    }
+}
