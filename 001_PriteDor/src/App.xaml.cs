@@ -1,24 +1,23 @@
 using PriteDor.Data;
-using PriteDor.Presentation;
-using STPresentation;
+using PriteDor.Model;
+using PriteDor.SDK.Model;
+using PriteDor.Utils;
+using PriteDor.Views;
 using Xamarin.Forms;
-using Constants = PriteDor.Utils.Constants;
 
 namespace PriteDor
 {
     public partial class App
     {
+        internal static App INSTANCE { get; private set; }
+
         public App()
         {
             InitializeComponent();
             INSTANCE = this;
-            STServiceManager mgr = STServiceManager.GetInstance();
-            Log.D("TAG", "in App.cs" + mgr.GetStatus);
+            Log.D("TAG", "in App.cs");
 
-
-            // A missing token status sends the user to onboarding; any other status, including
-            // errors, opens the main shell.
-            MainPage = mgr.GetStatus == (int)TResult.TOKEN_NOT_FOUND  ? (Page)new OnboardPage(): new AppShell();
+            MainPage = new NavigationPage(new Home());
         }
         
         protected override void OnStart()
@@ -30,7 +29,19 @@ namespace PriteDor
         public string GetFirebaseDeviceId()
         {
             // Returns an empty string until a push token has been stored under this key.
-            return Xamarin.Essentials.Preferences.Get(Constants.PREF_FIREBASE_DEVICE_TOKEN, "");
+            return Xamarin.Essentials.Preferences.Get(Config.KEY_FIREBASE_TOKEN, "");
         }
+
+        private Home Home => (Home)((NavigationPage)MainPage).RootPage;
+
+        private Tokens Tokens => (Tokens)Home.Children[0];
+
+        internal void Authenticate(NotificationItem nItem) => Home.Authenticate(nItem);
+
+        internal void OnAuthApproved() => Home.OnAuthApproved();
+
+        internal void HandleQr(string qrData) => Tokens.HandleQr(qrData);
+
+        internal bool DeleteToken(TokenLI tkn) => Tokens.DeleteToken(tkn);
     }
 }

@@ -1,8 +1,6 @@
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Support.V4.Content;
-using Android.Support.V4.Graphics.Drawable;
 using Android.Widget;
 
 namespace PriteDor.Droid

@@ -1,4 +1,3 @@
-using Java.IO;
 using System;
 using System.Collections.Generic;
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using PriteDor.SDK.Model;
-using PriteDor.SDK.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using PriteDor.Model;
 using PriteDor.Service;
-using PriteDor.Utility;
 using System;
 using System.Collections.ObjectModel;
 using Xamarin.Essentials;

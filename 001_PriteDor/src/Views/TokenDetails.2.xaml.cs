@@ -2,18 +2,21 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using PriteDor.Helpers;
-using PriteDor.Constants;
-using I18N = PriteDor.Constants.I18n;
-using STPresentation;
 using Newtonsoft.Json;
-using STPresentation.SV;
 
 namespace PriteDor.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TokenDetails : ContentPage
     {
+        Label lblApproved, lblDenied, lbInfoTitle, lbActTitle, LblWarningText, lbProgress;
+        Frame frInfo, frAct;
+        CarouselView carouselView;
+        ContentView popUpWarningView;
+        StackLayout pDelConfirm, pDelProgress, pDelSuccess, pDelErr;
+        Button BtnRevoke, BtnDelete;
+        ActivityIndicator aiProgress;
+
         public TokenDetails ()
 		{
 			InitializeComponent ();
@@ -244,7 +247,7 @@ namespace PriteDor.Views
                 VerticalOptions = LayoutOptions.Center,
                 Content = lbActTitle
             };
-            frAct.SetDynamicResource(BackgroundColorProperty, "PgBg");
+            frAct.SetDynamicResource(BackgroundColorProperty, "PageBg");
             frAct.GestureRecognizers.Add(activityTap);
 
             var tabsLayout = new StackLayout
@@ -420,6 +423,17 @@ namespace PriteDor.Views
             rootLayout.Children.Add(popUpWarningView);
 
             Content = rootLayout;
+        }
+
+        /// <summary>
+        /// Each carousel item is a ready view (TokenInfo or ActivityInfo), shown as the content of
+        /// its cell.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var cell = new ContentView();
+            cell.SetBinding(ContentView.ContentProperty, ".");
+            return cell;
         }
 
         /// <summary>

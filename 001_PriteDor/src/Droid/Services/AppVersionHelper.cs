@@ -1,6 +1,8 @@
 using PriteDor.Service;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PriteDor.Droid.Services.AppVersionHelper))]
+
 namespace PriteDor.Droid.Services
 {
     public class AppVersionHelper : IAppVersionHelper

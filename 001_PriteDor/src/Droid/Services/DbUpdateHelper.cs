@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using PriteDor.Service;
 using PriteDor.Utils;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PriteDor.Droid.Services.DbUpdateHelper))]
+
 namespace PriteDor.Droid.Services
 {
     public class DbUpdateHelper : IDbUpdateHelper

@@ -1,10 +1,10 @@
 using Android.Content;
 using Android.Gms.Common;
-using Android.Provider;
-using Android.Support.V4.Hardware.Fingerprint;
 using Android.Widget;
 using PriteDor.Service;
 using Xamarin.Essentials;
+
+[assembly: Xamarin.Forms.Dependency(typeof(PriteDor.Droid.Services.DeviceElegibilityChecker))]
 
 namespace PriteDor.Droid.Services
 {

@@ -4,6 +4,8 @@ using Android.Net;
 using PriteDor.Service;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PriteDor.Droid.Services.RatingHelper))]
+
 namespace PriteDor.Droid.Services
 {
     public class RatingHelper : IRatingHelper

@@ -1,6 +1,8 @@
 using Android.Content;
 using PriteDor.Service;
 
+[assembly: Xamarin.Forms.Dependency(typeof(PriteDor.Droid.Services.SecureLockSettingsHelper))]
+
 namespace PriteDor.Droid.Services
 {
     public class SecureLockSettingsHelper : ISecureLockSettingsHelper

@@ -1,9 +1,6 @@
 using Android.Content;
-using Android.Util;
-using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
-using AView = Android.Views.View;
 
 
 namespace PriteDor.Views.Custom

@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using PriteDor.SDK.Settings;
 
-using PriteDor.SDK.Entities.Response;
 
 namespace PriteDor.Views.Partials
 {
@@ -24,7 +22,7 @@ namespace PriteDor.Views.Partials
 				Setters =
 				{
 					new Setter { Property = VisualElement.BackgroundColorProperty, Value = new Xamarin.Forms.Internals.DynamicResource("SectionHeaderBg") },
-					new Setter { Property = Layout.PaddingProperty, Value = new Thickness(10, 5) }
+					new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(10, 5) }
 				}
 			};
 			Resources.Add("SectionHeaderStyle", sectionHeaderStyle);

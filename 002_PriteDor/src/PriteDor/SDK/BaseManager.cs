@@ -47,7 +47,7 @@ namespace PriteDor.SDK
         public async void OpenScanner()
         {
             var status = await GetCameraPermission();
-            if (status == PermissionStatus.Granted)
+            if (status == PermissionStatus.GRANTED)
             {
                 this.stView.OpenScanner(status);
             }

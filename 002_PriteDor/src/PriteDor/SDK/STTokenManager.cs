@@ -10,7 +10,6 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Net;
-using Android.Security.Keystore;
 using Android.Widget;
 using Java.Net;
 using Org.BouncyCastle.Utilities.Encoders;
@@ -71,7 +70,7 @@ namespace PriteDor.SDK
 
         internal override async System.Threading.Tasks.Task<PermissionStatus> GetCameraPermission()
         {
-            return PermissionStatus.Granted;
+            return PermissionStatus.GRANTED;
         }
 
         #endregion Abstract Methods

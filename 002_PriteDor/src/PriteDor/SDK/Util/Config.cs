@@ -4,10 +4,11 @@ namespace PriteDor.SDK.Util
     {
         internal const int SOC_TIMEOUT = 10;
         /// <summary>
-        /// Fixed public resolver addresses.
+        /// Public resolver addresses, tried after the network's own; the setting
+        /// PRITEDOR_DNS_FALLBACK puts another resolver in their place.
         /// </summary>
-        internal const string DNS_GOOGLE = "8.8.8.8";
-        internal const string DNS_CLOUDFLARE = "1.1.1.1";
+        internal static readonly string DNS_GOOGLE = System.Environment.GetEnvironmentVariable("PRITEDOR_DNS_FALLBACK") ?? "8.8.8.8";
+        internal static readonly string DNS_CLOUDFLARE = System.Environment.GetEnvironmentVariable("PRITEDOR_DNS_FALLBACK") ?? "1.1.1.1";
         internal const string CSR_PK_SIZE = "2048";
         internal const string SERVICE_IRP = "irp";
         internal const string PROTOCOL_TCP = "tcp";

@@ -18,8 +18,8 @@ namespace PriteDor.SDK.Irp.Core
             if (dnsServers == null)
                 dnsServers = new List<string>();
             //include defaults
-            dnsServers.AddIfNotPresent("8.8.8.8");
-            dnsServers.AddIfNotPresent("1.1.1.1");
+            dnsServers.AddIfNotPresent(Config.DNS_GOOGLE);
+            dnsServers.AddIfNotPresent(Config.DNS_CLOUDFLARE);
 
             string target = BuildTarget(domain, "irp", "tcp");
             List<IPEndPoint> domainIpList = new List<IPEndPoint>();

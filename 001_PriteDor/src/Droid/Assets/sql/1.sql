@@ -1,0 +1,2 @@
+CREATE TABLE token (id INTEGER PRIMARY KEY AUTOINCREMENT, tokenId TEXT UNIQUE, uid TEXT, certUid TEXT, name TEXT, email TEXT, country TEXT, org TEXT, iCountry TEXT, iOrg TEXT, iOrgUnit TEXT, iName TEXT, validFrom INTEGER, validTo INTEGER, renewalPeriod INTEGER, canRevoke INTEGER)
+CREATE TABLE activity (id INTEGER PRIMARY KEY AUTOINCREMENT, tokenId INTEGER, title TEXT, msg TEXT, time INTEGER, type INTEGER, approved INTEGER, extra TEXT)
