@@ -143,9 +143,11 @@ namespace Stubs
             private set { lock (activities) File.WriteAllText(Path.Combine(DataDir, "device_token.txt"), value); }
         }
 
-        /// <summary>Firebase delivers a push: the app's messaging service gets OnMessageReceived on a worker thread (returns when it is done).</summary>
+        /// <summary>Firebase delivers a push: the app's messaging service gets OnMessageReceived on a worker thread (returns when it is done);
+        /// while the app isn't running, a notification goes to the tray instead (see the "notification" line in Outside).</summary>
         public static void Push(Assembly app, string title, string body, IDictionary<string, string> data)
         {
+            if (title != null && Activities.Count == 0) { Record("notification " + title + ": " + body); return; }
             var notification = title == null && body == null ? null : new RemoteMessage.Notification(title, body);
             ToService(app, s => s.OnMessageReceived(new RemoteMessage(notification, new Dictionary<string, string>(data ?? new Dictionary<string, string>()))));
         }

@@ -12,7 +12,7 @@ using Stubs;
 static class Program
 {
     static readonly Assembly App = typeof(PriteDor.App).Assembly;
-    const string Usage = "commands: tap <text>, scan <text>, push <json>, notification <json>, open <uri>, confirm, cancel, back, screen, quit";
+    const string Usage = "commands: tap <text>, scan <text>, push <json>, notification <json>, open <uri>, token <new push token>, confirm, cancel, back, screen, quit";
     static int shownOutside;
 
     static void Main()
@@ -46,6 +46,7 @@ static class Program
                     Handset.Launch(App, extras);
                     break;
                 case "open": Handset.OpenLink(App, arg); break;
+                case "token": Handset.NewToken(App, arg); break;
                 case "confirm": Handset.AnswerCredential(true); break;
                 case "cancel": Handset.AnswerCredential(false); break;
                 case "back": Handset.Back(); break;
