@@ -62,9 +62,9 @@ namespace PriteDor.Presentation
 		public void SaveToken(string data, string uid, string key)
 		{
 			// Two-level layout: the uid entry holds the token id, and the token id entry holds the
-			// base64 token. Both writes are started without being awaited.
-			_ = SecureStorage.SetAsync(uid, key);
-			_ = SecureStorage.SetAsync(key, data);
+			// base64 token. Both writes finish, or throw, before registration is reported complete.
+			SecureStorage.SetAsync(uid, key).Wait();
+			SecureStorage.SetAsync(key, data).Wait();
 
 			// Assumes Authenticate, HandleQr or OpenScanner has already run and set authPage;
 			// otherwise this throws.

@@ -48,7 +48,7 @@ namespace IrpServer
                     if (result.Ok && type == "STARTTLS")
                     {
                         var ssl = new SslStream(stream, false);
-                        await ssl.AuthenticateAsServerAsync(new SslServerAuthenticationOptions { ServerCertificate = tls }, stop.Token);
+                        await ssl.AuthenticateAsServerAsync(new SslServerAuthenticationOptions { ServerCertificateSelectionCallback = (_, host) => TlsCertificate(host) }, stop.Token);
                         stream = ssl;
                         session.Secure = true;
                         Write($"[irp] {peer} TLS established ({ssl.SslProtocol})");
@@ -125,7 +125,8 @@ namespace IrpServer
                     }
                 case "Get_Certificate":
                     if (u.Certificate == null) return Fail("no certificate issued for " + u.Uid);
-                    return Ok("serial " + u.Certificate.SerialNumber, ("Certificate_Name", u.Uid), ("Certificate", u.Certificate.ExportCertificatePem()));
+                    // The PEM's line breaks go as the text "&#13;&#10;", which the app turns back into CR LF.
+                    return Ok("serial " + u.Certificate.SerialNumber, ("Certificate_Name", u.Uid), ("Certificate", u.Certificate.ExportCertificatePem().Replace("\n", "&#13;&#10;")));
                 case "Update_User":
                     string token = (string)m.Element("Reg_ID");
                     if (string.IsNullOrEmpty(token)) return Fail("no Reg_ID");

@@ -1,6 +1,7 @@
 // Stand-in for the registration/authentication server the PriteDor app talks to: it holds the
-// users, runs a small certificate authority, builds push requests and offline codes, and starts
-// the DNS (DnsResponder.cs), IRP (IrpSession.cs) and HTTP callback (HttpCallbacks.cs) listeners.
+// users, runs a small certificate authority (trusted by this machine's user while it runs), builds
+// push requests and offline codes, and starts the DNS (DnsResponder.cs), IRP (IrpSession.cs) and
+// HTTP callback (HttpCallbacks.cs) listeners.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,6 +65,7 @@ namespace IrpServer
         UdpClient dns;
         TcpListener irp, http;
         X509Certificate2 ca, tls;
+        readonly Dictionary<string, X509Certificate2> domainTls = new(StringComparer.OrdinalIgnoreCase);
 
         RegistrationServer(TextWriter log) => logWriter = log;
 
@@ -109,6 +111,7 @@ namespace IrpServer
         {
             if (stop.IsCancellationRequested) return;
             stop.Cancel();
+            if (ca != null) Trust(store => store.Remove(ca));
             dns?.Dispose();
             irp?.Stop();
             http?.Stop();
@@ -208,17 +211,41 @@ namespace IrpServer
                 req.CertificateExtensions.Add(new X509SubjectKeyIdentifierExtension(req.PublicKey, false));
                 ca = ThroughPkcs12(req.CreateSelfSigned(now.AddDays(-1), now.AddYears(10)));
             }
-            using (var tlsKey = RSA.Create(2048))
+            tls = IssueTls("127.0.0.1");
+            // This machine's user trusts the CA while the server runs, as a phone trusts a real
+            // server's CA; the app checks the server's certificate against it.
+            Trust(store => store.Add(X509CertificateLoader.LoadCertificate(ca.RawData)));
+        }
+
+        static void Trust(Action<X509Store> change)
+        {
+            using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            change(store);
+        }
+
+        /// <summary>The TLS certificate for the name the client asks for (SNI): one issued for a served domain, else the 127.0.0.1 one.</summary>
+        internal X509Certificate2 TlsCertificate(string hostName)
+        {
+            if (string.IsNullOrEmpty(hostName) || !ServesDomain(hostName)) return tls;
+            lock (domainTls)
             {
-                var req = new CertificateRequest("CN=127.0.0.1, O=PriteDor", tlsKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-                var san = new SubjectAlternativeNameBuilder();
-                san.AddIpAddress(IPAddress.Loopback);
-                san.AddDnsName("localhost");
-                req.CertificateExtensions.Add(san.Build());
-                req.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
-                using var issued = req.Create(ca, now.AddDays(-1), now.AddYears(1), Serial());
-                tls = ThroughPkcs12(issued.CopyWithPrivateKey(tlsKey));
+                if (!domainTls.TryGetValue(hostName, out var cert)) domainTls[hostName] = cert = IssueTls(hostName);
+                return cert;
             }
+        }
+
+        X509Certificate2 IssueTls(string name)
+        {
+            var now = DateTimeOffset.UtcNow;
+            using var tlsKey = RSA.Create(2048);
+            var req = new CertificateRequest("CN=" + name + ", O=PriteDor", tlsKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            var san = new SubjectAlternativeNameBuilder();
+            if (IPAddress.TryParse(name, out var ip)) san.AddIpAddress(ip); else san.AddDnsName(name);
+            req.CertificateExtensions.Add(san.Build());
+            req.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+            using var issued = req.Create(ca, now.AddDays(-1), now.AddYears(1), Serial());
+            return ThroughPkcs12(issued.CopyWithPrivateKey(tlsKey));
         }
 
         // Loading through PKCS#12 gives a key that SslStream and signing can use on every platform.

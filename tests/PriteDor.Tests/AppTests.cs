@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using Android.OS;
 using IrpServer;
 using PriteDor.Data.Manager;
@@ -21,7 +22,12 @@ namespace PriteDor.Tests
     {
         static readonly Assembly App = typeof(PriteDor.App).Assembly;
         static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
-        static readonly Lazy<RegistrationServer> server = new Lazy<RegistrationServer>(() => RegistrationServer.Start());
+        static readonly Lazy<RegistrationServer> server = new Lazy<RegistrationServer>(() =>
+        {
+            var s = RegistrationServer.Start();
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => s.Dispose(); // drops the trust in its CA
+            return s;
+        });
         static RegistrationServer Server => server.Value;
         const string Uid = "alice@example.test";
 
@@ -36,7 +42,7 @@ namespace PriteDor.Tests
 
         public void Dispose()
         {
-            foreach (var setting in new[] { "PRITEDOR_SCREEN_LOCK", "PRITEDOR_PLAY_SERVICES", "PRITEDOR_STORE_APP" })
+            foreach (var setting in new[] { "PRITEDOR_SCREEN_LOCK", "PRITEDOR_PLAY_SERVICES", "PRITEDOR_STORE_APP", "PRITEDOR_NETWORK" })
                 Environment.SetEnvironmentVariable(setting, null);
             Handset.WaitIdle();
             Assert.Empty(Handset.Crashes);
@@ -66,9 +72,9 @@ namespace PriteDor.Tests
             Assert.True(Handset.Scan(qr));
         }
 
-        static void Register(string uid = Uid)
+        static void Register(string uid = Uid, string name = "Alice Example")
         {
-            Scan(Server.AddUser(uid, "Alice Example"));
+            Scan(Server.AddUser(uid, name));
             Shows("label: Registration completed");
             Tap("Close");
             Shows("row: " + uid);
@@ -128,6 +134,16 @@ namespace PriteDor.Tests
             Assert.Equal(Handset.DeviceToken, Server.DeviceToken(Uid));
             Assert.Equal(tokenId, TokenManager.Instance.GetAllByOrder().Single().tokenId);
 
+            Scan(Server.AddUser("bob@example.test", "Doe, Bob", "Example, Inc."));
+            Shows("label: Registration completed");
+            Tap("Close");
+            Shows("row: bob@example.test");
+            var bob = TokenManager.Instance.GetTokenByTokenId(SecureStorage.GetAsync("bob@example.test").Result);
+            Assert.Equal(("Doe, Bob", "Example, Inc."), (bob.name, bob.org));
+            // With no active network only the fallback resolvers are asked.
+            Environment.SetEnvironmentVariable("PRITEDOR_NETWORK", "0");
+            Register("carol@example.test");
+
             Handset.Reset();
             Start();
             Shows("row: " + Uid);
@@ -150,6 +166,21 @@ namespace PriteDor.Tests
             Scan(salt + qr.Substring(qr.IndexOf('-')));
             Shows("label: The server could not complete the request.");
             Assert.Null(Server.DeviceToken("carol@example.test"));
+            Tap("Close");
+
+            // A server whose certificate the phone does not trust gets no password.
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(Server.CaCertificate);
+                try
+                {
+                    Scan(Server.AddUser("dave@example.test", "Dave"));
+                    Shows("label: Unable to establish a secure connection with the server.");
+                }
+                finally { store.Add(X509CertificateLoader.LoadCertificate(Server.CaCertificate.RawData)); }
+            }
+            Assert.DoesNotContain(Server.Log, l => l.Contains("UPA -> success: dave@example.test"));
         }
 
         [Fact]
@@ -198,10 +229,18 @@ namespace PriteDor.Tests
             Assert.Equal("deny", Server.Outcome(push.TransId));
             var token = TokenManager.Instance.GetAllByOrder().Single();
             Assert.False(ActivityManager.Instance.GetActivitiesForToken(token.id).Single().approved);
+
+            // A data-only push, with no notification part
+            Tap("Close");
+            push = Server.BuildPush(Uid, false);
+            Handset.Push(App, null, null, push.Data);
+            Tap("Deny");
+            Shows("label: Denied");
+            Assert.Equal("deny", Server.Outcome(push.TransId));
         }
 
         [Fact]
-        public void ACancelledCredentialPromptSendsNothing()
+        public void ApprovalsThatCannotGoAheadSendNothing()
         {
             Start();
             Register();
@@ -211,6 +250,25 @@ namespace PriteDor.Tests
             Handset.WaitIdle();
             Assert.Null(Server.Outcome(push.TransId));
             Assert.Empty(ActivityManager.Instance.GetActivitiesForToken(TokenManager.Instance.GetAllByOrder().Single().id));
+            Tap("Close");
+
+            // The screen lock was removed after registering.
+            Environment.SetEnvironmentVariable("PRITEDOR_SCREEN_LOCK", "0");
+            push = Push(payment: false);
+            Tap("Approve");
+            Shows("label: Secure lock screen isn't set up.");
+            Assert.False(Handset.CredentialPending);
+            Environment.SetEnvironmentVariable("PRITEDOR_SCREEN_LOCK", null);
+            Tap("Close");
+
+            // A push sent for the token that registering again replaced.
+            var stale = Server.BuildPush(Uid, false);
+            Register();
+            Handset.Push(App, stale.Title, stale.Body, stale.Data);
+            Tap("Approve");
+            ConfirmCredential();
+            Shows("label: Unable to decrypt the request.");
+            Assert.Null(Server.Outcome(stale.TransId));
         }
 
         [Fact]
@@ -300,6 +358,7 @@ namespace PriteDor.Tests
             Shows("label: v 1.0");
             Tap("Rate the App");
             Tap("Privacy Policy");
+            Tap("Terms of Service");
             Environment.SetEnvironmentVariable("PRITEDOR_STORE_APP", "1");
             Tap("Provide Feedback");
             Handset.WaitIdle();
@@ -307,6 +366,7 @@ namespace PriteDor.Tests
             {
                 "open https://play.google.com/store/apps/details?id=com.lormetia.pritedor",
                 "open https://tokenvendor.example/privacy-policy/",
+                "open https://tokenvendor.example/terms-of-service/",
                 "intent android.intent.action.VIEW market://details?id=com.lormetia.pritedor"
             }, Handset.Outside);
         }

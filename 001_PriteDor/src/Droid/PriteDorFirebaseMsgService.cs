@@ -23,8 +23,8 @@ namespace PriteDor.Droid
             Xamarin.Essentials.Preferences.Set(Config.KEY_FIREBASE_TOKEN, token);
         }
 
-        // The notification part and the data payload are both passed on, so a data-only message
-        // with no notification part gives a null Notification here.
+        // The notification part and the data payload are both passed on; a data-only message has
+        // no notification part, so it gives no title or body.
         public override void OnMessageReceived(RemoteMessage msg)
         {
             base.OnMessageReceived(msg);
@@ -33,9 +33,9 @@ namespace PriteDor.Droid
 
         void ParseNotification(RemoteMessage.Notification n, IDictionary<string, string> dict)
         {
-            // Title, body and data are turned into a request and handed to App.INSTANCE, which
-            // must already exist when a push arrives.
-            App.INSTANCE.Authenticate(NotificationHelper.ParseNotification(n.Title, n.Body, dict));
+            // Title, body and data are turned into a request and handed to App.INSTANCE; before the
+            // app exists there is no page to show it on.
+            App.INSTANCE?.Authenticate(NotificationHelper.ParseNotification(n?.Title, n?.Body, dict));
         }
     }
 }

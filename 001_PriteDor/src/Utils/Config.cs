@@ -19,7 +19,7 @@ namespace PriteDor.Utils
         internal const string URI_PASSCODE_SETTINGS = "App-Prefs:root=Settings";
         internal const string URL_PLAYSTORE = "https://play.google.com/store/apps/details?id=com.lormetia.pritedor";
         internal const string URL_MOBILE_REGISTRATION = "https://live.lormetia.example/dash";
-        internal const string URL_TOS = "https://lormetia.example/privacy-policy/";
+        internal const string URL_TOS = "https://lormetia.example/terms-of-service/";
         internal const string URL_PRIVACY_POLICY = "https://lormetia.example/privacy-policy/";
 
         /// <summary>

@@ -155,8 +155,8 @@ namespace PriteDor.Utils
 
         public static string ReplaceLineFeedCharacters(this string certStr)
         {
-            // The matches have no ';', so "a&#13;b" becomes "a\r;b".
-            return certStr.Replace("&#13", "\r").Replace("&#10", "\n");
+            // Turns "&#13;" and "&#10;", with or without the ';', back into CR and LF.
+            return certStr.Replace("&#13;", "\r").Replace("&#10;", "\n").Replace("&#13", "\r").Replace("&#10", "\n");
         }
 
         public static string ParseSerialNo(this byte[] serialNo)
@@ -197,10 +197,10 @@ namespace PriteDor.Utils
         public static string Find(this string[] arr, string startsWith)
         {
             // The prefix test is case-insensitive. The value is the text between the first and
-            // second '=', trimmed, so "CN = a=b" gives "a". A match with no '=' throws on [1].
+            // second '=', trimmed and unquoted, so "CN = a=b" gives "a". A match with no '=' throws on [1].
             string res = Array.Find(arr, e => e.Trim().StartsWith(startsWith, StringComparison.InvariantCultureIgnoreCase)) ?? "";
             if (res.IsNotNullNorEmpty())
-                res = res.Split('=')[1].Trim();
+                res = res.Split('=')[1].Trim().Trim('"');
 
             return res;
         }

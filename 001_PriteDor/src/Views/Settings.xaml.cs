@@ -46,7 +46,7 @@ namespace PriteDor.Views
 					Launcher.OpenAsync(new Uri("https://tokenvendor.example/privacy-policy/"));
 					break;
 				case SettingType.TERMS_OF_SERVICE:
-					Launcher.OpenAsync(new Uri("https://tokenvendor.example/privacy-policy/"));
+					Launcher.OpenAsync(new Uri("https://tokenvendor.example/terms-of-service/"));
 					break;
             }
 		}

@@ -27,6 +27,8 @@ namespace PriteDor.Views
     {
         private readonly ObservableCollection<TokenLI> tokenList = new ObservableCollection<TokenLI>();
         private static readonly string TAG = "Tokens";
+        // A comma and an optional space, unless inside a quoted value such as O="Example, Inc.".
+        private const string SUBJECT_SEPARATOR = ", ?(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)";
         private bool isRegFromMobBrowser = false;
         PriteDor.SDK.STTokenManager _stTokenManager;
 
@@ -187,20 +189,23 @@ namespace PriteDor.Views
                 DeviceStatus deviceStatus = DependencyService.Get<IDeviceElegibilityChecker>().IsDeviceElegible();
                 if (!deviceStatus.IsElegible)
                 {
-                    // Show The fatal error Placeholder
-                    slInitializing.Hide();
-                    slFatalError.Show();
-                    // Only a missing screen lock offers the settings button; any other failure is
-                    // shown as a push service problem.
-                    if (deviceStatus.ErrorType == DeviceErr.SECURE_LOCK)
+                    Device.BeginInvokeOnMainThread(() =>
                     {
-                        lblFatal.Text = SixResources.ErrNoSecureLock;
-                        btnOpenSecSetting.Show();
-                    }
-                    else
-                    {
-                        lblFatal.Text = SixResources.ErrNoPlayService;
-                    }
+                        // Show The fatal error Placeholder
+                        slInitializing.Hide();
+                        slFatalError.Show();
+                        // Only a missing screen lock offers the settings button; any other failure is
+                        // shown as a push service problem.
+                        if (deviceStatus.ErrorType == DeviceErr.SECURE_LOCK)
+                        {
+                            lblFatal.Text = SixResources.ErrNoSecureLock;
+                            btnOpenSecSetting.Show();
+                        }
+                        else
+                        {
+                            lblFatal.Text = SixResources.ErrNoPlayService;
+                        }
+                    });
                     return;
                 }
 
@@ -239,8 +244,8 @@ namespace PriteDor.Views
             ThreadPool.QueueUserWorkItem(_ =>
             {
                 // Subject fields are split on commas with or without a following space, so "C=X,
-                // O=Y" and "C=X,O=Y" both give separate parts.
-                var certIssuer = Regex.Split(cert.Subject, ", |,");
+                // O=Y" and "C=X,O=Y" both give separate parts; a comma in a quoted value stays.
+                var certIssuer = Regex.Split(cert.Subject, SUBJECT_SEPARATOR);
                 string country = certIssuer?.Find("C=") ?? "";
                 string org = certIssuer?.Find("O=") ?? "";
                 string certUid = certIssuer?.Find("UID=") ?? "";
@@ -248,7 +253,7 @@ namespace PriteDor.Views
                 var name = cert.GetNameInfo(X509NameType.SimpleName, false);
                 var email = cert.GetNameInfo(X509NameType.EmailName, false);
 
-                var issuer = Regex.Split(cert.Issuer, ", |,");
+                var issuer = Regex.Split(cert.Issuer, SUBJECT_SEPARATOR);
                 string issuerOrg = issuer?.Find("O=") ?? "";
                 string issuerOrgUnit = issuer?.Find("OU=") ?? "";
                 string issuerCountry = issuer?.Find("C=") ?? "";

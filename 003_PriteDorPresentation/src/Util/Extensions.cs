@@ -32,8 +32,8 @@ namespace PriteDor.Presentation.Util
 
         public static string ReplaceLineFeedCharacters(this String certStr)
         {
-            // Turns "&#13" and "&#10" sequences back into CR and LF; a null string throws.
-            return certStr.Replace("&#13", "\r").Replace("&#10", "\n");
+            // Turns "&#13;" and "&#10;", with or without the ';', back into CR and LF; a null string throws.
+            return certStr.Replace("&#13;", "\r").Replace("&#10;", "\n").Replace("&#13", "\r").Replace("&#10", "\n");
         }
     }
 }

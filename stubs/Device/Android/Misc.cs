@@ -1,5 +1,5 @@
 // Stand-in for the rest of Mono.Android the app calls: Android.Net (Uri, ConnectivityManager with
-// the network's DNS servers from PRITEDOR_DNS), Java.Net.InetAddress, Android.Widget.Toast and
+// the network's DNS servers from PRITEDOR_DNS, or no network), Java.Net.InetAddress, Android.Widget.Toast and
 // Android.Runtime (GeneratedEnumAttribute, ResourceIdManager).
 using System;
 using System.Collections.Generic;
@@ -23,10 +23,12 @@ namespace Android.Net
 
     public class ConnectivityManager
     {
-        public Network ActiveNetwork { get; } = new Network();
+        /// <summary>Null when PRITEDOR_NETWORK=0 (no active network), as is then its link properties.</summary>
+        public Network ActiveNetwork => Environment.GetEnvironmentVariable("PRITEDOR_NETWORK") == "0" ? null : new Network();
 
         public LinkProperties GetLinkProperties(Network network)
         {
+            if (network == null) return null;
             var dns = Environment.GetEnvironmentVariable("PRITEDOR_DNS");
             if (string.IsNullOrWhiteSpace(dns)) dns = "127.0.0.1";
             return new LinkProperties(dns.Split(',').Select(s => s.Trim()).Where(s => s.Length > 0)

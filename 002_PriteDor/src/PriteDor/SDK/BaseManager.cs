@@ -122,7 +122,8 @@ namespace PriteDor.SDK
                 SendStatus(STSdkResource.StGenericNetwork, msg, true);
                 return;
             }
-            tcpClient = new TcpClient(dnsEndpoints, this);
+            // The server must hold a trusted certificate for the Uid's domain.
+            tcpClient = new TcpClient(dnsEndpoints, this) { Hostname = domain };
             tcpClient.Connect();
         }
 
@@ -509,6 +510,7 @@ namespace PriteDor.SDK
 
         public void RequestToken(AuthRequestItem authItem)
         {
+            this.authItem = authItem;
             InitConnection();
         }
 

@@ -57,7 +57,8 @@ namespace PriteDor.SDK
             var dnsServers = new List<string>();
             Context context = global::Android.App.Application.Context;
             var man = (ConnectivityManager)context.GetSystemService(Context.ConnectivityService);
-            var dnsList = man.GetLinkProperties(man.ActiveNetwork).DnsServers;
+            // Without an active network there are no link properties; only the fallback resolvers are asked then.
+            var dnsList = man.GetLinkProperties(man.ActiveNetwork)?.DnsServers ?? new List<InetAddress>();
             foreach(var dns in dnsList)
             {
                 if(dns != null)
@@ -114,34 +115,42 @@ namespace PriteDor.SDK
         {
             ThreadPool.QueueUserWorkItem(new WaitCallback(_ =>
             {    
-                var xcert = stView.GetTokenByTokenId(tempCertTag).Result;
-
-                if (xcert == null)
+                // A challenge that cannot be decoded or decrypted, or a failed lookup, is reported to the user.
+                try
                 {
-                    string warning = "Cannot decode challenge for: " + authItem.Uid + " | tag: " + tempCertTag;
-                    SendStatus(STSdkResource.StChallengeNull, warning, true);
-                    tempCertTag = null;
-                    return;
-                }
+                    var xcert = stView.GetTokenByTokenId(tempCertTag).Result;
 
-                // The tag is cleared before decrypting, so each approval uses a stored tag only
-                // once.
-                tempCertTag = null;
-                if (xcert.HasPrivateKey)
-                {
-                    using (var key = xcert.GetRSAPrivateKey())
+                    if (xcert == null)
                     {
-                        var cipherChallenge = authItem.Challenge.Base64DecodeToByte();
-                        // The challenge is Base64 RSA ciphertext with PKCS#1 v1.5 padding; the
-                        // plaintext is read as ASCII.
-                        byte[] decrypted = key.Decrypt(cipherChallenge, RSAEncryptionPadding.Pkcs1);
-                        string challenge = Encoding.ASCII.GetString(decrypted);
-                        OnChallengeDecrypted(challenge);
+                        string warning = "Cannot decode challenge for: " + authItem.Uid + " | tag: " + tempCertTag;
+                        SendStatus(STSdkResource.StChallengeNull, warning, true);
+                        tempCertTag = null;
+                        return;
+                    }
+
+                    // The tag is cleared before decrypting, so each approval uses a stored tag only
+                    // once.
+                    tempCertTag = null;
+                    if (xcert.HasPrivateKey)
+                    {
+                        using (var key = xcert.GetRSAPrivateKey())
+                        {
+                            var cipherChallenge = authItem.Challenge.Base64DecodeToByte();
+                            // The challenge is Base64 RSA ciphertext with PKCS#1 v1.5 padding; the
+                            // plaintext is read as ASCII.
+                            byte[] decrypted = key.Decrypt(cipherChallenge, RSAEncryptionPadding.Pkcs1);
+                            string challenge = Encoding.ASCII.GetString(decrypted);
+                            OnChallengeDecrypted(challenge);
+                        }
+                    }
+                    else
+                    {
+                        SendStatus("Unable to decrypt the Challenge", "Private key of the token is null for : " + authItem.Uid, true);
                     }
                 }
-                else
+                catch (Exception e)
                 {
-                    SendStatus("Unable to decrypt the Challenge", "Private key of the token is null for : " + authItem.Uid, true);
+                    SendStatus(STSdkResource.StDecryptionFailed, e);
                 }
             }));
         }
@@ -152,6 +161,12 @@ namespace PriteDor.SDK
             {
                 var manager = (KeyguardManager)act.GetSystemService(Context.KeyguardService);
                 var intent = manager.CreateConfirmDeviceCredentialIntent("PriteDor", "Provide your authentication to proceed..");
+                // There is no credential to confirm without a secure lock screen.
+                if (intent == null)
+                {
+                    SendStatus("Secure lock screen isn't set up.\nGo to 'Settings -> Security -> Screen lock' to set up a lock screen", true);
+                    return;
+                }
                 act.StartActivityForResult(intent, ST_AUTH_REQCODE);
             }); 
         }

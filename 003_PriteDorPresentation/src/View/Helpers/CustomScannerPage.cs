@@ -89,13 +89,14 @@ namespace PriteDor.Presentation.View.Helpers
             layout.Children.Add(torchButton);
 
             // Refocuses every three seconds while the camera runs; returning false from the
-            // callback ends the timer, so it lives until a scan or back press clears continueAF.
+            // callback ends the timer, so it lives until a scan or back press clears continueAF,
+            // or the page is popped (which clears its Parent).
             Device.StartTimer(TimeSpan.FromSeconds(3),() => {
                 if (zxing.IsScanning)
                 {
                     zxing.AutoFocus();
                 }
-                return continueAF;
+                return continueAF && Parent != null;
             });
 
             Content = layout;

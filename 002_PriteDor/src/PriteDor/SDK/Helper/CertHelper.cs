@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Security.Cryptography;
 using PriteDor.SDK.Model;
 using PriteDor.SDK.Util;
@@ -46,9 +47,9 @@ namespace PriteDor.SDK.Helper
             rsaKeyPairGenerator.Init(para);
             var pair = rsaKeyPairGenerator.GenerateKeyPair();
 
-            //X509 Name
-            var x509Name = new X509Name("CN=" + msg.Common_Name + ",E=" + msg.EmailAddress + ",OID.0.9.2342.19200300.100.1.1=" +
-                fiqnId + ",C=" + msg.Country_Code + ",O=" + msg.Organization + ",OU=" + msg.Organization_Unit);
+            //X509 Name, from separate values so that a comma or another special character stays in its field
+            var x509Name = new X509Name(new ArrayList { X509Name.CN, X509Name.E, X509Name.UID, X509Name.C, X509Name.O, X509Name.OU },
+                new ArrayList { msg.Common_Name ?? "", msg.EmailAddress ?? "", fiqnId, msg.Country_Code ?? "", msg.Organization ?? "", msg.Organization_Unit ?? "" });
 
             //Create certificate request
             var csr = new Pkcs10CertificationRequest("SHA256withRSA", x509Name, pair.Public, null, pair.Private);

@@ -121,7 +121,7 @@ namespace PriteDor.SDK.Util
 
         public static string ReplaceLineFeedCharacters(this string certStr)
         {
-            return certStr.Replace("&#13", "\r").Replace("&#10", "\n");
+            return certStr.Replace("&#13;", "\r").Replace("&#10;", "\n").Replace("&#13", "\r").Replace("&#10", "\n");
         }
     }
 }

@@ -25,9 +25,11 @@ namespace PriteDor.SDK.Irp.Core
         X509Certificate2 _servercert;
         X509Certificate2 _clientcert;
         public X509Certificate2 Clientcert { get => _clientcert; set => _clientcert = value; }
+        /// <summary>The name the server's certificate must be issued for.</summary>
+        public string Hostname { get => _hostname; set => _hostname = value; }
         bool _connected;
         bool _issecure;
-        bool _verifypeercert;
+        bool _verifypeercert = true;
         IIrpCallbacks callback;
 
         public TcpClient(List<IPEndPoint> clientEpList, IIrpCallbacks callback)
