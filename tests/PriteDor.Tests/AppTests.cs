@@ -72,9 +72,9 @@ namespace PriteDor.Tests
             Assert.True(Handset.Scan(qr));
         }
 
-        static void Register(string uid = Uid, string name = "Alice Example")
+        static void Register(string uid = Uid, string name = "Alice Example", string org = "PriteDor Test")
         {
-            Scan(Server.AddUser(uid, name));
+            Scan(Server.AddUser(uid, name, org));
             Shows("label: Registration completed");
             Tap("Close");
             Shows("row: " + uid);
@@ -134,10 +134,7 @@ namespace PriteDor.Tests
             Assert.Equal(Handset.DeviceToken, Server.DeviceToken(Uid));
             Assert.Equal(tokenId, TokenManager.Instance.GetAllByOrder().Single().tokenId);
 
-            Scan(Server.AddUser("bob@example.test", "Doe, Bob", "Example, Inc."));
-            Shows("label: Registration completed");
-            Tap("Close");
-            Shows("row: bob@example.test");
+            Register("bob@example.test", "Doe, Bob", "Example, Inc.");
             var bob = TokenManager.Instance.GetTokenByTokenId(SecureStorage.GetAsync("bob@example.test").Result);
             Assert.Equal(("Doe, Bob", "Example, Inc."), (bob.name, bob.org));
             // With no active network only the fallback resolvers are asked.

@@ -26,6 +26,7 @@ namespace PriteDor.SDK
     public class STTokenManager : BaseManager
     {
         public static readonly int ST_AUTH_REQCODE = 4891;
+        private const string MSG_NO_SECURE_LOCK = "Secure lock screen isn't set up.\nGo to 'Settings -> Security -> Screen lock' to set up a lock screen";
 
         private String tempCertTag;
         private readonly Activity act;
@@ -41,7 +42,7 @@ namespace PriteDor.SDK
             // because the credential confirmation depends on it.
             if (!man.IsKeyguardSecure)
             {
-                string msg = "Secure lock screen isn't set up.\nGo to 'Settings -> Security -> Screen lock' to set up a lock screen";
+                string msg = MSG_NO_SECURE_LOCK;
                 if (callback != null)
                 {
                     callback.OnError(msg);
@@ -164,7 +165,7 @@ namespace PriteDor.SDK
                 // There is no credential to confirm without a secure lock screen.
                 if (intent == null)
                 {
-                    SendStatus("Secure lock screen isn't set up.\nGo to 'Settings -> Security -> Screen lock' to set up a lock screen", true);
+                    SendStatus(MSG_NO_SECURE_LOCK, true);
                     return;
                 }
                 act.StartActivityForResult(intent, ST_AUTH_REQCODE);
