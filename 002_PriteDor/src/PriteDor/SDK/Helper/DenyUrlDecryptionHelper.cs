@@ -1,4 +1,5 @@
 using System;
+using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Engines;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Modes;
@@ -17,7 +18,7 @@ namespace PriteDor.SDK.Helper
                 var encryptedBytes = Convert.FromBase64String(challenge);
 
                 int cipherBlockSize = 16;
-                StreamingSicBlockCipher cipher = new StreamingSicBlockCipher(new SicBlockCipher(new CamelliaEngine()));
+                BufferedBlockCipher cipher = new BufferedBlockCipher(new SicBlockCipher(new CamelliaEngine()));
                 Pkcs5S2ParametersGenerator gen = new Pkcs5S2ParametersGenerator();
                 gen.Init(Pkcs5S2ParametersGenerator.Pkcs5PasswordToBytes(key.ToCharArray()), new byte[0], 2048);
                 KeyParameter baseKey = (KeyParameter)gen.GenerateDerivedParameters("CAMELLIA128", 16 * 8);
