@@ -84,7 +84,7 @@ namespace PriteDor.Utils
             return (string)val;
         }
 
-        public static Style ToSyle(this string resourceKey)
+        public static Style ToStyle(this string resourceKey)
         {
             object val;
             Xamarin.Forms.Application.Current.Resources.TryGetValue(resourceKey, out val);

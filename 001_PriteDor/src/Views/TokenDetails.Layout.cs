@@ -14,7 +14,7 @@ namespace PriteDor.Views
         CarouselView carouselView;
         ContentView popUpWarningView;
         StackLayout pDelConfirm, pDelProgress, pDelSuccess, pDelErr;
-        Button BtnRevoke, BtnDelete;
+        Button BtnDelete, BtnCancel;
         ActivityIndicator aiProgress;
 
         public TokenDetails ()
@@ -294,25 +294,25 @@ namespace PriteDor.Views
             };
             LblWarningText.SetDynamicResource(Label.TextColorProperty, "LblTrans40");
 
-            BtnRevoke = new Button
+            BtnDelete = new Button
             {
                 Style = (Style)FindStaticResource("PopUpButtonStyle"),
                 Text = "Yes"
             };
-            BtnRevoke.SetDynamicResource(BackgroundColorProperty, "LblErr");
-            BtnRevoke.Clicked += OnDeleteConfirmed;
+            BtnDelete.SetDynamicResource(BackgroundColorProperty, "LblErr");
+            BtnDelete.Clicked += OnDeleteConfirmed;
 
-            BtnDelete = new Button
+            BtnCancel = new Button
             {
                 Style = (Style)FindStaticResource("PopUpButtonStyle"),
                 Text = "Cancel"
             };
-            BtnDelete.Clicked += OnClosePopup;
+            BtnCancel.Clicked += OnClosePopup;
 
             pDelConfirm = new StackLayout { Orientation = StackOrientation.Vertical };
             pDelConfirm.Children.Add(LblWarningText);
-            pDelConfirm.Children.Add(BtnRevoke);
             pDelConfirm.Children.Add(BtnDelete);
+            pDelConfirm.Children.Add(BtnCancel);
 
             aiProgress = new ActivityIndicator
             {

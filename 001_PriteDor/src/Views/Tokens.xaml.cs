@@ -245,10 +245,10 @@ namespace PriteDor.Views
             {
                 // Subject fields are split on commas with or without a following space, so "C=X,
                 // O=Y" and "C=X,O=Y" both give separate parts; a comma in a quoted value stays.
-                var certIssuer = Regex.Split(cert.Subject, SUBJECT_SEPARATOR);
-                string country = certIssuer?.Find("C=") ?? "";
-                string org = certIssuer?.Find("O=") ?? "";
-                string certUid = certIssuer?.Find("UID=") ?? "";
+                var subject = Regex.Split(cert.Subject, SUBJECT_SEPARATOR);
+                string country = subject?.Find("C=") ?? "";
+                string org = subject?.Find("O=") ?? "";
+                string certUid = subject?.Find("UID=") ?? "";
 
                 var name = cert.GetNameInfo(X509NameType.SimpleName, false);
                 var email = cert.GetNameInfo(X509NameType.EmailName, false);
@@ -259,7 +259,7 @@ namespace PriteDor.Views
                 string issuerCountry = issuer?.Find("C=") ?? "";
 
                 // With the issuer flag set this reads the issuer's simple name, stored as iName.
-                var serial = cert.GetNameInfo(X509NameType.SimpleName, true);
+                var issuerName = cert.GetNameInfo(X509NameType.SimpleName, true);
 
                 TToken tkn = new TToken()
                 {
@@ -276,7 +276,7 @@ namespace PriteDor.Views
                     iCountry = issuerCountry,
                     iOrg = issuerOrg,
                     iOrgUnit = issuerOrgUnit,
-                    iName = serial,
+                    iName = issuerName,
 
                     validFrom = cert.NotBefore.ToUnixTimestamp(),
                     validTo = cert.NotAfter.ToUnixTimestamp()

@@ -13,7 +13,7 @@ namespace PriteDor.Presentation.Model
         public string Password;
         public string Title;
         public string Challenge;
-        public string Peace;
+        public string EncryptedDenyUrl;
         public string Value;
         public string ResponseHost;
         public bool IsOfflineAuth;

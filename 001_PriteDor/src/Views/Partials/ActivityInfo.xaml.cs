@@ -11,18 +11,18 @@ namespace PriteDor.Views.Partials
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ActivityInfo : ContentView
 	{
-        ObservableCollection<ActivityGroup> tokenList = new ObservableCollection<ActivityGroup>();
+        ObservableCollection<ActivityGroup> activityGroups = new ObservableCollection<ActivityGroup>();
 
         /// <summary>
         /// Builds the panel and loads at once; countDel may be null, and is invoked exactly once
-        /// with (approved, pending) counts, (0, 0) when empty.
+        /// with (approved, denied) counts, (0, 0) when empty.
         /// </summary>
         public ActivityInfo(int id, TokenDetails.CountHandler countDel)
         {
             InitializeComponent();
             // Bound before loading so groups added later appear through collection change
             // notifications.
-            lvActivities.ItemsSource = tokenList;
+            lvActivities.ItemsSource = activityGroups;
             LoadActivities(id, countDel);
         }
 
@@ -37,15 +37,15 @@ namespace PriteDor.Views.Partials
                 return;
             }
 
-            // Every activity not approved counts as pending, so the two counts always sum to
+            // Every activity not approved counts as denied, so the two counts always sum to
             // activities.Count; e.g. 5 activities with 3 approved give 3 and 2.
-            var usedCount = activities.FindAll(a => a.approved).Count;
-            var pendingCount = activities.Count - usedCount;
-            countDel?.Invoke(usedCount, pendingCount);
+            var approvedCount = activities.FindAll(a => a.approved).Count;
+            var deniedCount = activities.Count - approvedCount;
+            countDel?.Invoke(approvedCount, deniedCount);
             var actList = activities.ToActivityLI().GroupActivities();
             actList.ForEach(a =>
             {
-                tokenList.Add(a);
+                activityGroups.Add(a);
             });
         }
     }

@@ -535,7 +535,7 @@ namespace PriteDor.SDK
             }
 
             var helper = new DenyUrlDecryptionHelper();
-            var errorCallbackUrl = helper.Decrypt(this.authItem.Peace, deviceToken);
+            var errorCallbackUrl = helper.Decrypt(this.authItem.EncryptedDenyUrl, deviceToken);
             if (errorCallbackUrl.IsNotNullNorEmpty())
             {
                 try

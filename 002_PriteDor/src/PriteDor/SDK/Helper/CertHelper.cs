@@ -39,7 +39,7 @@ namespace PriteDor.SDK.Helper
         }
         public static CsrData CreateCsr(Message msg)
         {
-            string fiqnId = msg.UserId[0];
+            string uid = msg.UserId[0];
 
             //Generate RSA Key pair
             RsaKeyPairGenerator rsaKeyPairGenerator = new RsaKeyPairGenerator();
@@ -49,7 +49,7 @@ namespace PriteDor.SDK.Helper
 
             //X509 Name, from separate values so that a comma or another special character stays in its field
             var x509Name = new X509Name(new ArrayList { X509Name.CN, X509Name.E, X509Name.UID, X509Name.C, X509Name.O, X509Name.OU },
-                new ArrayList { msg.Common_Name ?? "", msg.EmailAddress ?? "", fiqnId, msg.Country_Code ?? "", msg.Organization ?? "", msg.Organization_Unit ?? "" });
+                new ArrayList { msg.Common_Name ?? "", msg.EmailAddress ?? "", uid, msg.Country_Code ?? "", msg.Organization ?? "", msg.Organization_Unit ?? "" });
 
             //Create certificate request
             var csr = new Pkcs10CertificationRequest("SHA256withRSA", x509Name, pair.Public, null, pair.Private);
@@ -85,16 +85,16 @@ namespace PriteDor.SDK.Helper
             var certBytes = certificateStr.ToAsciiBytes();
 
             //Parser certificate
-            X509CertificateParser c = new X509CertificateParser();
-            var certificate = c.ReadCertificate(certBytes);
+            X509CertificateParser parser = new X509CertificateParser();
+            var certificate = parser.ReadCertificate(certBytes);
 
-            X509CertificateEntry[] c2 = new X509CertificateEntry[1];
-            c2[0] = new X509CertificateEntry(certificate);
+            X509CertificateEntry[] chain = new X509CertificateEntry[1];
+            chain[0] = new X509CertificateEntry(certificate);
             var subject = (certificate.SubjectDN).ToString();
 
             //Generate output byte[] from X509Certificate and private key
             Pkcs12Store store = new Pkcs12StoreBuilder().Build();
-            store.SetKeyEntry(subject + "_pr", new AsymmetricKeyEntry(privateKey), c2);
+            store.SetKeyEntry(subject + "_pr", new AsymmetricKeyEntry(privateKey), chain);
             MemoryStream stream = new MemoryStream();
             store.Save(stream, passphrase.ToCharArray(), new SecureRandom());
             var output = stream.ToArray();
@@ -104,14 +104,14 @@ namespace PriteDor.SDK.Helper
             var raw = xCert.Export(X509ContentType.Pkcs12, passphrase);
             X509Certificate2 xmCert = new X509Certificate2(certBytes);
 
-            STCertificate stCertficate = new STCertificate
+            STCertificate stCertificate = new STCertificate
             {
                 XCert = xCert,
                 Raw = raw,
                 Passphrase = passphrase,
                 Certificate = xmCert
             };
-            return stCertficate;
+            return stCertificate;
         }
     }
 }

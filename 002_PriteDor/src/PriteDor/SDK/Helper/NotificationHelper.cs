@@ -16,7 +16,7 @@ namespace PriteDor.SDK.Helper
                 Title = title,
                 Body = body,
                 Uid = dict.GetValue(Config.NOTIF_USERID),
-                Peace = dict.GetValue(Config.NOTIF_PEACE),
+                EncryptedDenyUrl = dict.GetValue(Config.NOTIF_PEACE),
                 Value = dict.GetValue(Config.NOTIF_VALUE),
                 ResponseHost = dict.GetValue(Config.NOTIF_HOST),
                 Challenge = dict.GetValue(Config.NOTIF_CHALLENGE)

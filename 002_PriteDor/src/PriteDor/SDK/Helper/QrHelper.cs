@@ -42,14 +42,14 @@ namespace PriteDor.SDK.Helper
                         {
                             var binSalt = Convert.FromBase64String(strSplits[0]);
                             var secondPart = strSplits[1].Base64Decode();
-                            byte[] genHasBytes = PBKDF2Sha256GetBytes(Encoding.ASCII.GetBytes(secondPart), binSalt, 64000, 32);
-                            var Hash = BitConverter.ToString(genHasBytes).Replace("-", string.Empty);
-                            Hash = Hash.Substring(0, 24) + Hash.Substring(40, 24);
+                            byte[] hashBytes = PBKDF2Sha256GetBytes(Encoding.ASCII.GetBytes(secondPart), binSalt, 64000, 32);
+                            var hash = BitConverter.ToString(hashBytes).Replace("-", string.Empty);
+                            hash = hash.Substring(0, 24) + hash.Substring(40, 24);
                             return new AuthRequestItem()
                             {
                                 IsOfflineAuth = false,
                                 Uid = secondPart,
-                                Password = Hash.ToLower()
+                                Password = hash.ToLower()
                             };
                         }
                         catch (Exception e)

@@ -10,7 +10,7 @@ namespace PriteDor.SDK.Model
         public string Body;
         public string Uid;
         public string Challenge;
-        public string Peace;
+        public string EncryptedDenyUrl;
         public string Value;
         public string ResponseHost;
 
@@ -25,7 +25,7 @@ namespace PriteDor.SDK.Model
                 Title = this.Title,
                 Description = this.Body,
                 Uid = this.Uid,
-                Peace = this.Peace,
+                EncryptedDenyUrl = this.EncryptedDenyUrl,
                 Value = this.Value,
                 ResponseHost = this.ResponseHost,
                 Challenge = this.Challenge,
