@@ -24,7 +24,7 @@ namespace PriteDor.Droid {
             Intent.CategoryDefault,
             Intent.CategoryBrowsable
         },
-        DataScheme = "pritedor")]
+        DataScheme = Config.DATASCHEME_PRITEDOR)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity {
         private static readonly string TAG = "PriteDor-MainActivity";
 
@@ -78,7 +78,7 @@ namespace PriteDor.Droid {
         }
 
         private void HandleQrTap(string qrData) {
-            qrData = qrData.Replace("pritedor://", "");
+            qrData = qrData.Replace(Config.URI_PRITEDOR_QR_REG, "");
             App.INSTANCE.HandleQr(qrData);
         }
 

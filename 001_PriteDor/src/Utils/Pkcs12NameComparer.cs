@@ -8,11 +8,11 @@ namespace PriteDor.Utils
         public int Compare(string x, string y)
         {
             // Names must hold "|" followed by a timestamp in exactly this format, or this throws.
-            var x1 = DateTime.ParseExact(x.Split('|')?[1], "yyyy-MM-ddTHH:mm:ss.fff", provider: null);
-            var y1 = DateTime.ParseExact(y.Split('|')?[1], "yyyy-MM-ddTHH:mm:ss.fff", provider: null);
+            var xDate = DateTime.ParseExact(x.Split('|')?[1], Config.CERT_DATE_FORMAT, provider: null);
+            var yDate = DateTime.ParseExact(y.Split('|')?[1], Config.CERT_DATE_FORMAT, provider: null);
 
             // y before x sorts newest first.
-            return y1.CompareTo(x1);
+            return yDate.CompareTo(xDate);
         }
     }
 

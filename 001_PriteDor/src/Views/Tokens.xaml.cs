@@ -214,7 +214,7 @@ namespace PriteDor.Views
                     // Blocks this worker thread until the instance id is returned; a null result
                     // stores a null token.
                     IInstanceIdResult idResult = FirebaseInstanceId.Instance.GetInstanceId().AsAsync<IInstanceIdResult>().Result;
-                    Preferences.Set("FIREBASE_DEVICE_TOKEN", idResult?.Token);
+                    Preferences.Set(Config.KEY_FIREBASE_TOKEN, idResult?.Token);
                     Log.D(TAG, "fetched fb token");
                 }
 
@@ -246,17 +246,17 @@ namespace PriteDor.Views
                 // Subject fields are split on commas with or without a following space, so "C=X,
                 // O=Y" and "C=X,O=Y" both give separate parts; a comma in a quoted value stays.
                 var subject = Regex.Split(cert.Subject, SUBJECT_SEPARATOR);
-                string country = subject?.Find("C=") ?? "";
-                string org = subject?.Find("O=") ?? "";
-                string certUid = subject?.Find("UID=") ?? "";
+                string country = subject?.Find(Config.CERT_COUNTRY) ?? "";
+                string org = subject?.Find(Config.CERT_ORG) ?? "";
+                string certUid = subject?.Find(Config.CERT_UID) ?? "";
 
                 var name = cert.GetNameInfo(X509NameType.SimpleName, false);
                 var email = cert.GetNameInfo(X509NameType.EmailName, false);
 
                 var issuer = Regex.Split(cert.Issuer, SUBJECT_SEPARATOR);
-                string issuerOrg = issuer?.Find("O=") ?? "";
-                string issuerOrgUnit = issuer?.Find("OU=") ?? "";
-                string issuerCountry = issuer?.Find("C=") ?? "";
+                string issuerOrg = issuer?.Find(Config.CERT_ORG) ?? "";
+                string issuerOrgUnit = issuer?.Find(Config.CERT_ORG_UNIT) ?? "";
+                string issuerCountry = issuer?.Find(Config.CERT_COUNTRY) ?? "";
 
                 // With the issuer flag set this reads the issuer's simple name, stored as iName.
                 var issuerName = cert.GetNameInfo(X509NameType.SimpleName, true);
@@ -266,7 +266,7 @@ namespace PriteDor.Views
                     uid = uid,
                     certUid = certUid,
                     tokenId = tokenIdentifier,
-                    renewalPeriod = 30,
+                    renewalPeriod = Config.RENEW_PERIOD,
                     canRevoke = false,
 
                     name = name,

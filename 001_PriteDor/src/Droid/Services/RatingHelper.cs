@@ -2,6 +2,7 @@ using System;
 using Android.Content;
 using Android.Net;
 using PriteDor.Service;
+using PriteDor.Utils;
 using Xamarin.Essentials;
 
 [assembly: Xamarin.Forms.Dependency(typeof(PriteDor.Droid.Services.RatingHelper))]
@@ -17,12 +18,12 @@ namespace PriteDor.Droid.Services
         public void OpenAppStore()
         {
             var activity = MainActivity.INSTANCE;
-            Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("market://details?id=com.lormetia.pritedor"));
+            Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(Config.URI_PLAYSTORE));
             if (intent.ResolveActivity(MainActivity.INSTANCE.PackageManager) != null) {
                 activity.StartActivity(intent);
             }
             else {
-                Launcher.OpenAsync(new System.Uri("https://play.google.com/store/apps/details?id=com.lormetia.pritedor"));
+                Launcher.OpenAsync(new System.Uri(Config.URL_PLAYSTORE));
             }
         }
     }

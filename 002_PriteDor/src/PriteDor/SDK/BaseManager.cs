@@ -208,7 +208,7 @@ namespace PriteDor.SDK
         /// </summary>
         private void HandleCapabilities(Message responseMsg)
         {
-            if (responseMsg.Capability.Contains("TLS"))
+            if (responseMsg.Capability.Contains(Config.CAPABILITY_TLS))
             {
                 ProtocolVersion = responseMsg.Protocol_Version;
                 capabilities = responseMsg.Capability;
@@ -326,10 +326,10 @@ namespace PriteDor.SDK
                 CSR = csrData.CsrStr,
                 Created = csrData.CreatedDate,
                 PrivateKey = null,
-                Certificate_Type = "End-Entity Client",
-                KeySize = "2048",
-                Signature_KeySize = "2048",
-                Algorithm_Name = "RSA/SHA256"
+                Certificate_Type = Config.CSR_CERT_TYPE,
+                KeySize = Config.CSR_PK_SIZE,
+                Signature_KeySize = Config.CSR_PK_SIZE,
+                Algorithm_Name = Config.CSR_ALGORITHM
             };
 
             Send(resp);
@@ -465,7 +465,7 @@ namespace PriteDor.SDK
 
         private bool IsClientKeyReq()
         {
-            return !HasCapability("KEYESCROW", "KEYRECOVERY");
+            return !HasCapability(Config.CAPABILITY_KEYESCROW, Config.CAPABILITY_KEYRECOVERY);
         }
 
         private bool HasCapability(params string[] capability)
@@ -483,7 +483,7 @@ namespace PriteDor.SDK
         /// </summary>
         public bool IsManualRecovery()
         {
-            return !HasCapability("KEYESCROW", "KEYRECOVERY") && !"1.0".Equals(ProtocolVersion);
+            return !HasCapability(Config.CAPABILITY_KEYESCROW, Config.CAPABILITY_KEYRECOVERY) && !Config.IRP_LEGACY_VERSION.Equals(ProtocolVersion);
         }
 
         public void OnConnected()

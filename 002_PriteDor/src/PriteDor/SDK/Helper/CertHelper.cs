@@ -66,7 +66,7 @@ namespace PriteDor.SDK.Helper
             var csrData = new CsrData
             {
                 CsrStr = strWriter.ToString(),
-                CreatedDate = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fff"),
+                CreatedDate = DateTime.Now.ToString(Config.CERT_DATE_FORMAT),
                 PrivateKey = pair.Private
             };
 

@@ -2,6 +2,7 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Text;
+using PriteDor.SDK.Util;
 
 namespace PriteDor.SDK.Helper
 {
@@ -22,7 +23,7 @@ namespace PriteDor.SDK.Helper
             RSACryptoServiceProvider csp = (RSACryptoServiceProvider)x509Cert.PublicKey.Key;
             var encrypt = csp.Encrypt(Encoding.ASCII.GetBytes(strRandom), false);
             var challengeResp = Convert.ToBase64String(encrypt);
-            var authChallenge = "OAuth-" + uid + "-" + challengeResp;
+            var authChallenge = Config.TAG_OFFLINE_AUTH + "-" + uid + "-" + challengeResp;
 
             return authChallenge;
         }

@@ -17,10 +17,10 @@ namespace PriteDor.SDK.Helper
                 var nTotalcount = strSplits == null ? 0 : strSplits.Length;
                 if (nTotalcount >= 2)
                 {
-                    if (strSplits[0].Equals("OAuth"))
+                    if (strSplits[0].Equals(Config.TAG_OFFLINE_AUTH))
                     {
-                        var authChallenge = qrContent.Remove(qrContent.LastIndexOf('-')).Replace("OAuth-","");
-                        if (authChallenge.IsNullOrEmpty() || "OAuth".Equals(authChallenge))
+                        var authChallenge = qrContent.Remove(qrContent.LastIndexOf('-')).Replace(Config.TAG_OFFLINE_AUTH + "-", "");
+                        if (authChallenge.IsNullOrEmpty() || Config.TAG_OFFLINE_AUTH.Equals(authChallenge))
                         {
                             Log.D(TAG, "Invalid offline auth code");
                             return null;

@@ -21,7 +21,7 @@ namespace PriteDor.SDK.Irp.Core
             dnsServers.AddIfNotPresent(Config.DNS_GOOGLE);
             dnsServers.AddIfNotPresent(Config.DNS_CLOUDFLARE);
 
-            string target = BuildTarget(domain, "irp", "tcp");
+            string target = BuildTarget(domain, Config.SERVICE_IRP, Config.PROTOCOL_TCP);
             List<IPEndPoint> domainIpList = new List<IPEndPoint>();
 
 
