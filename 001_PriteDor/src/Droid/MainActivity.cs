@@ -85,13 +85,12 @@ namespace PriteDor.Droid {
         private void CheckForNotification(Bundle extras) {
             string userId = extras?.GetString("userid", "");
             if (userId.IsNotNullNorEmpty()) {
-                Bundle bundle = extras;
                 Dictionary<string, string> data = new Dictionary<string, string> {
-                    { "challenge", bundle.GetString("challenge", "") },
-                    { "value", bundle.GetString("value", "") },
+                    { "challenge", extras.GetString("challenge", "") },
+                    { "value", extras.GetString("value", "") },
                     { "userid", userId },
-                    { "host", bundle.GetString("host", "") },
-                    { "peace", bundle.GetString("peace", "") }
+                    { "host", extras.GetString("host", "") },
+                    { "peace", extras.GetString("peace", "") }
                 };
                 NotificationItem notification = NotificationHelper.ParseNotification("Auth Request", "Auth Request", data);
                 App.INSTANCE.Authenticate(notification);

@@ -32,7 +32,7 @@ namespace PriteDor.Views
 				listView.SelectedItem = null; // de-select the row
 			// A cast with "as" yields null for a non-SettingItem, and the switch would then throw;
 			// the list is bound only to SettingItem objects.
-			var item = (e.Item as SettingItem);
+			var item = e.Item as SettingItem;
 			switch (item.type)
             {
 				case SettingType.PROVIDE_FEEDBACK:

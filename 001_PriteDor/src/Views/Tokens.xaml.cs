@@ -306,7 +306,6 @@ namespace PriteDor.Views
             // Challenges for tokens unknown to the local store are not recorded.
             TToken tkn = TokenManager.Instance.GetTokenByTokenId(cInfo.TokenId);
             if (tkn == null) return;
-            int tknId = tkn.id;
             ACTIVITY_TYPE type;
             string msg;
             // A non-empty extra value marks the request as a payment; its extra title is preferred
@@ -321,7 +320,7 @@ namespace PriteDor.Views
                 type = ACTIVITY_TYPE.LOGIN;
                 msg = cInfo.Description;
             }
-            new TActivity(tknId, cInfo.Title, msg, cInfo.RequestedDate, type, approved, cInfo.ExtraValue ?? "").Insert();
+            new TActivity(tkn.id, cInfo.Title, msg, cInfo.RequestedDate, type, approved, cInfo.ExtraValue ?? "").Insert();
         }
     }
 }

@@ -23,8 +23,7 @@ namespace PriteDor.Droid.Services
         {
             var context = Android.App.Application.Context;
             // Flags 0 reads only basic package info, which is enough for VersionName.
-            var version = context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
-            return version;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).VersionName;
         }
     }
 }

@@ -149,10 +149,10 @@ namespace PriteDor.SDK
 
                 try
                 {
-                    var CbUrl = new Uri(successCallbackUrl);
+                    var cbUrl = new Uri(successCallbackUrl);
 
                     var client = new HttpClient();
-                    var dataTask = client.PostAsync(CbUrl, null);
+                    var dataTask = client.PostAsync(cbUrl, null);
                     // Blocking on .Result holds the calling thread until the POST completes; a
                     // network failure surfaces as an AggregateException and goes to the catch
                     // below.

@@ -42,12 +42,11 @@ namespace PriteDor.SDK
             // because the credential confirmation depends on it.
             if (!man.IsKeyguardSecure)
             {
-                string msg = MSG_NO_SECURE_LOCK;
                 if (callback != null)
                 {
-                    callback.OnError(msg);
+                    callback.OnError(MSG_NO_SECURE_LOCK);
                 }
-                Toast.MakeText(act, msg, ToastLength.Long).Show();
+                Toast.MakeText(act, MSG_NO_SECURE_LOCK, ToastLength.Long).Show();
             }
         }
 

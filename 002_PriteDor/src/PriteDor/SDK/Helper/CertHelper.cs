@@ -34,8 +34,7 @@ namespace PriteDor.SDK.Helper
             {
                 rng.GetBytes(buff);
             }
-            var clientKey = Convert.ToBase64String(buff);
-            return clientKey;
+            return Convert.ToBase64String(buff);
         }
         public static CsrData CreateCsr(Message msg)
         {
@@ -90,7 +89,7 @@ namespace PriteDor.SDK.Helper
 
             X509CertificateEntry[] chain = new X509CertificateEntry[1];
             chain[0] = new X509CertificateEntry(certificate);
-            var subject = (certificate.SubjectDN).ToString();
+            var subject = certificate.SubjectDN.ToString();
 
             //Generate output byte[] from X509Certificate and private key
             Pkcs12Store store = new Pkcs12StoreBuilder().Build();

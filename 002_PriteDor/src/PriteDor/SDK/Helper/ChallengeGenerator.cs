@@ -23,9 +23,7 @@ namespace PriteDor.SDK.Helper
             RSACryptoServiceProvider csp = (RSACryptoServiceProvider)x509Cert.PublicKey.Key;
             var encrypt = csp.Encrypt(Encoding.ASCII.GetBytes(strRandom), false);
             var challengeResp = Convert.ToBase64String(encrypt);
-            var authChallenge = Config.TAG_OFFLINE_AUTH + "-" + uid + "-" + challengeResp;
-
-            return authChallenge;
+            return Config.TAG_OFFLINE_AUTH + "-" + uid + "-" + challengeResp;
         }
     }
 }

@@ -35,8 +35,7 @@ namespace PriteDor.SDK.Helper
                 int count = cipher.ProcessBytes(encryptedBytes, outData, 0);
                 count += cipher.DoFinal(outData, count);
                 byte[] outData2 = Arrays.CopyOfRange(outData, 0, count);
-                var denyUrl = System.Text.Encoding.UTF8.GetString(outData2);
-                return denyUrl;
+                return System.Text.Encoding.UTF8.GetString(outData2);
             }
             catch (Exception e)
             {
