@@ -244,6 +244,8 @@ namespace IrpServer
             if (IPAddress.TryParse(name, out var ip)) san.AddIpAddress(ip); else san.AddDnsName(name);
             req.CertificateExtensions.Add(san.Build());
             req.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.1") }, false));
+            // Names this CA's key, so a chain finds it and not a same-named CA that an earlier run left trusted.
+            req.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(ca, true, false));
             using var issued = req.Create(ca, now.AddDays(-1), now.AddYears(1), Serial());
             return ThroughPkcs12(issued.CopyWithPrivateKey(tlsKey));
         }
